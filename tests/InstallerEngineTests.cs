@@ -34,12 +34,21 @@ namespace Paprwork.Tests
         [Fact]
         public void CloseRunningPaprworkEndsItsProcesses()
         {
-            using (var paprwork = StartFakePaprwork())
+            string installDir = NewFolder();
+            File.WriteAllText(Path.Combine(installDir, "Paprwork.exe"), "x");
+            using (var paprwork = StartFakeProcess("Paprwork"))
+            using (var uninstaller = StartFakeProcess("Uninstall", installDir))
+            using (var otherUninstaller = StartFakeProcess("Uninstall"))
             {
                 Assert.True(InstallerEngine.IsPaprworkRunning());
                 InstallerEngine.CloseRunningPaprwork();
                 Assert.True(paprwork.WaitForExit(5000));
+                Assert.True(uninstaller.WaitForExit(5000));
                 Assert.False(InstallerEngine.IsPaprworkRunning());
+                // Another product's uninstaller of the same name, away from Paprwork.exe, is
+                // left running.
+                Assert.False(otherUninstaller.HasExited);
+                otherUninstaller.Kill();
             }
         }
 

@@ -33,15 +33,16 @@ namespace Paprwork.Tests
         }
 
         /// <summary>
-        /// A copy of sleep named Paprwork stands for a running Paprwork.exe.
+        /// A copy of sleep named Paprwork stands for a running Paprwork.exe, one named Uninstall
+        /// for a running Uninstall.exe.
         /// </summary>
-        protected static Process StartFakePaprwork()
+        protected static Process StartFakeProcess(string name, string folder = null)
         {
-            string exe = Path.Combine(NewFolder("bin"), "Paprwork");
+            string exe = Path.Combine(folder ?? NewFolder("bin"), name);
             File.Copy("/bin/sleep", exe);
             Process process = Process.Start(exe, "60");
-            // The child takes the name Paprwork only once it has exec'd.
-            for (int i = 0; i < 100 && Process.GetProcessesByName("Paprwork").Length == 0; i++)
+            // The child takes the name only once it has exec'd.
+            for (int i = 0; i < 100 && !Array.Exists(Process.GetProcessesByName(name), p => p.Id == process.Id); i++)
             {
                 Thread.Sleep(20);
             }

@@ -13,7 +13,7 @@ namespace Paprwork.Tests
         [Fact]
         public void KillRunningProcessesEndsPaprwork()
         {
-            using (var paprwork = StartFakePaprwork())
+            using (var paprwork = StartFakeProcess("Paprwork"))
             {
                 UninstallerEngine.KillRunningProcesses();
                 Assert.True(paprwork.WaitForExit(5000));
@@ -74,20 +74,23 @@ namespace Paprwork.Tests
                 stubs = Path.GetDirectoryName(stubs);
             }
             Environment.SetEnvironmentVariable("PATH", Path.Combine(stubs, "stubs") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
-            string dir = NewFolder();
-            Directory.CreateDirectory(Path.Combine(dir, "resources"));
-            File.WriteAllText(Path.Combine(dir, "resources", "app.asar"), "x");
-
-            UninstallerEngine.ScheduleSelfCleanup(dir);
+            // The second folder's name is not ASCII, as under an accented user name.
+            string[] dirs = { NewFolder(), NewFolder("Jos\u00e9") };
+            foreach (string dir in dirs)
+            {
+                Directory.CreateDirectory(Path.Combine(dir, "resources"));
+                File.WriteAllText(Path.Combine(dir, "resources", "app.asar"), "x");
+                UninstallerEngine.ScheduleSelfCleanup(dir);
+            }
 
             // The batch waits a second before it removes anything.
-            Assert.True(Directory.Exists(dir));
-            for (int i = 0; i < 100 && Directory.Exists(dir); i++)
+            Assert.True(dirs.All(Directory.Exists));
+            for (int i = 0; i < 100 && dirs.Any(Directory.Exists); i++)
             {
                 Thread.Sleep(100);
             }
             Thread.Sleep(200);
-            Assert.False(Directory.Exists(dir));
+            Assert.DoesNotContain(dirs, Directory.Exists);
             Assert.Empty(Directory.GetFiles(Path.GetTempPath(), "paprwork_cleanup_*.bat"));
         }
     }

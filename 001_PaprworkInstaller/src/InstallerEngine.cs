@@ -124,6 +124,12 @@ namespace Paprwork.Installer
                             // access being denied, are ignored so the rest are still closed.
                             try
                             {
+                                // Only an Uninstall.exe beside Paprwork.exe is Paprwork's own;
+                                // another product's uninstaller of that name is left running.
+                                if (procName == "Uninstall" && !File.Exists(Path.Combine(Path.GetDirectoryName(p.MainModule.FileName), "Paprwork.exe")))
+                                {
+                                    continue;
+                                }
                                 // A close request is sent first. A process without a main window
                                 // ignores it and is killed after 1.5 s.
                                 p.CloseMainWindow();
@@ -339,9 +345,9 @@ namespace Paprwork.Installer
                                 fileStream.Write(buffer, 0, bytesRead);
                                 extractedSoFar += bytesRead;
 
-                                // Intermediate reports fire only when the running total lands
-                                // exactly on a multiple of 512 KB, e.g. after 8 full 64 KB reads.
-                                if (progressCallback != null && (extractedSoFar % (512 * 1024)) == 0) // Update every 512KB for smooth progress
+                                // Intermediate reports fire each time the running total passes
+                                // a multiple of 512 KB, whatever the earlier files' sizes were.
+                                if (progressCallback != null && (extractedSoFar / (512 * 1024)) != ((extractedSoFar - bytesRead) / (512 * 1024))) // Update every 512KB for smooth progress
                                 {
                                     double progress = (double)extractedSoFar / totalUncompressed;
                                     progressCallback(entry.Name, progress, extractedSoFar, totalUncompressed);

@@ -38,6 +38,7 @@ namespace Paprwork.Installer
         private CheckBox _launchBox;
         private TextBlock _statusText;
         private ProgressBar _progressBar;
+        private bool _running;
         private Button _installBtn;
         private Button _cancelBtn;
 
@@ -116,8 +117,10 @@ namespace Paprwork.Installer
                 Cursor = System.Windows.Input.Cursors.Hand,
                 FontSize = 11
             };
-            // Closing mid-run does not stop the worker thread already queued.
+            // Closing is refused while the install runs, since the process would end and take
+            // the worker thread with it, leaving the install half done.
             closeBtn.Click += (s, e) => Close();
+            Closing += (s, e) => { e.Cancel = _running; };
             headerGrid.Children.Add(closeBtn);
             Grid.SetColumn(closeBtn, 1);
 
@@ -341,6 +344,7 @@ namespace Paprwork.Installer
 
             _installBtn.IsEnabled = false;
             _cancelBtn.IsEnabled = false;
+            _running = true;
             _progressBar.Visibility = Visibility.Visible;
             _statusText.Text = "Closing active application instances...";
 
@@ -389,12 +393,13 @@ namespace Paprwork.Installer
                         Process.Start(new ProcessStartInfo(exePath) { WorkingDirectory = dir });
                     }
 
-                    Dispatcher.Invoke(() => { ShowSuccess(dir); });
+                    Dispatcher.Invoke(() => { _running = false; ShowSuccess(dir); });
                 }
                 catch (Exception ex)
                 {
                     Dispatcher.Invoke(() =>
                     {
+                        _running = false;
                         _statusText.Text = "Error: " + ex.Message;
                         // Only Cancel comes back, as Close; Install stays disabled.
                         _cancelBtn.IsEnabled = true;

@@ -192,8 +192,10 @@ namespace Paprwork.Installer
                 string batchPath = Path.Combine(Path.GetTempPath(), "paprwork_cleanup_" + Guid.NewGuid().ToString("N") + ".bat");
                 // The batch waits one second so this process can exit and release its files before
                 // rmdir runs; del "%~f0" then removes the batch file itself. instDir is quoted, so
-                // a path with spaces still works.
-                string batchContent = string.Format("@echo off\r\ntimeout /t 1 /nobreak > NUL\r\nrmdir /s /q \"{0}\"\r\ndel \"%~f0\"\r\n", instDir);
+                // a path with spaces still works. The file is written as UTF-8, and chcp 65001 has
+                // cmd read the lines after it as UTF-8 rather than in the console's code page, so a
+                // path with non-ASCII characters reaches rmdir intact.
+                string batchContent = string.Format("@echo off\r\nchcp 65001 > NUL\r\ntimeout /t 1 /nobreak > NUL\r\nrmdir /s /q \"{0}\"\r\ndel \"%~f0\"\r\n", instDir);
                 File.WriteAllText(batchPath, batchContent);
                 
                 // The batch runs through cmd with no window so nothing flashes on screen; the
@@ -235,6 +237,7 @@ namespace Paprwork.Installer
         private ProgressBar _progressBar;
         private Button _uninstallBtn;
         private Button _cancelBtn;
+        private bool _running;
 
         public UninstallerWindow()
         {
@@ -321,8 +324,10 @@ namespace Paprwork.Installer
                 Cursor = System.Windows.Input.Cursors.Hand,
                 FontSize = 11
             };
-            // Closing mid-run does not stop the worker thread already queued.
+            // Closing is refused while the uninstall runs, since the process would end and take
+            // the worker thread with it, leaving the uninstall half done.
             closeBtn.Click += (s, e) => Close();
+            Closing += (s, e) => { e.Cancel = _running; };
             headerGrid.Children.Add(closeBtn);
             Grid.SetColumn(closeBtn, 1);
 
@@ -480,6 +485,7 @@ namespace Paprwork.Installer
         {
             _uninstallBtn.IsEnabled = false;
             _cancelBtn.IsEnabled = false;
+            _running = true;
             _statusText.Visibility = Visibility.Visible;
             _progressBar.Visibility = Visibility.Visible;
 
@@ -506,16 +512,18 @@ namespace Paprwork.Installer
                     Thread.Sleep(300);
 
                     Dispatcher.Invoke(() => { _statusText.Text = "Purging binaries..."; });
-                    // The folder is not yet gone when the success screen shows; the batch removes
-                    // it about a second later.
-                    UninstallerEngine.ScheduleSelfCleanup(instDir);
+                    // The batch is started only when the window closes, so its one-second wait
+                    // covers this process exiting; the folder is not yet gone while the success
+                    // screen shows.
+                    Dispatcher.Invoke(() => { Closed += (s, args) => UninstallerEngine.ScheduleSelfCleanup(instDir); });
                     Thread.Sleep(300);
 
-                    Dispatcher.Invoke(() => { ShowSuccess(); });
+                    Dispatcher.Invoke(() => { _running = false; ShowSuccess(); });
                 }
                 catch (Exception ex)
                 {
                     Dispatcher.Invoke(() => {
+                        _running = false;
                         _statusText.Text = "Error: " + ex.Message;
                         _cancelBtn.IsEnabled = true;
                         // Only Cancel is re-enabled, relabelled as Close; Uninstall stays disabled
