@@ -14,7 +14,7 @@ namespace Paprwork.Installer
     public class MainWindow : Window
     {
         private static readonly Color ColorWhite = Color.FromRgb(255, 255, 255);
-        private static readonly Color ColorBgPitch = Color.FromRgb(250, 250, 252);
+        private static readonly Color ColorBackground = Color.FromRgb(250, 250, 252);
         private static readonly Color ColorCard = Color.FromRgb(255, 255, 255);
         private static readonly Color ColorBorderSubtle = Color.FromRgb(228, 231, 236);
         private static readonly Color ColorBorderMedium = Color.FromRgb(212, 216, 223);
@@ -64,7 +64,7 @@ namespace Paprwork.Installer
             Border rootCard = new Border
             {
                 CornerRadius = new CornerRadius(8),
-                Background = new SolidColorBrush(ColorBgPitch),
+                Background = new SolidColorBrush(ColorBackground),
                 BorderBrush = new SolidColorBrush(ColorBorderSubtle),
                 BorderThickness = new Thickness(1),
                 SnapsToDevicePixels = true,
