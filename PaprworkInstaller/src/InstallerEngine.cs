@@ -347,7 +347,9 @@ namespace Paprwork.Installer
 
                                 // Intermediate reports fire each time the running total passes
                                 // a multiple of 512 KB, whatever the earlier files' sizes were.
-                                if (progressCallback != null && (extractedSoFar / (512 * 1024)) != ((extractedSoFar - bytesRead) / (512 * 1024))) // Update every 512KB for smooth progress
+                                // A read is at most 64 KB, so it crossed one exactly when the
+                                // total now lies less than that read's length past a multiple.
+                                if (progressCallback != null && (extractedSoFar % (512 * 1024)) < bytesRead) // Update every 512KB for smooth progress
                                 {
                                     double progress = (double)extractedSoFar / totalUncompressed;
                                     progressCallback(entry.Name, progress, extractedSoFar, totalUncompressed);
